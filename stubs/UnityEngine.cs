@@ -55,7 +55,7 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject;
+        internal GameObject gameObject;
 
         internal void Call(string message) =>
             GetType().GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes)?.Invoke(this, null);
