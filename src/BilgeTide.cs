@@ -127,8 +127,7 @@ public class BilgeTide : NetworkBehaviour
 
     private IEnumerator TideCycle()
     {
-        float waitTime = syncedWaitTime;
-        float timeLeft = waitTime;
+        float timeLeft = syncedWaitTime;
 
         // Counts down in whole seconds. Because the count starts at the wait value and drops by 1,
         // the 16..15 window is hit once, so the warning shows one time, about 16 seconds before
